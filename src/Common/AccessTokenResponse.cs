@@ -1,0 +1,7 @@
+namespace MiroNex.Common
+{
+    public class AccessTokenResponse
+    {
+        public string access_token;
+    }
+}

@@ -1,0 +1,76 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
+
+using MiroNex.Common;
+
+namespace MiroNex.Settings
+{
+    public class AuthProvider : IAuthProvider
+    {
+        AuthInfo AuthInfo { get; set; }
+        private readonly object _saveLocker = new object();
+        public AuthProvider()
+        {
+            lock (_saveLocker)
+            {
+                if (!File.Exists(MonitoringGlobals.AuthFile))
+                {
+                    SaveAuthInfo("root", string.Empty);
+                    return;
+                }
+
+                try
+                {
+                    var json = File.ReadAllText(MonitoringGlobals.AuthFile);
+                    AuthInfo = JsonConverter.DeserializeObject<AuthInfo>(json);
+                }
+                catch (Exception ex)
+                {
+                    SaveAuthInfo("root", string.Empty);
+                    MonitoringLogger.ErrorLogger.Error(ex, "can't read AuthInfo settings. set default value");
+                }
+            }
+        }
+
+        public bool IsUserExists(string userName, string pass, string debugInfo)
+        {
+            var noe = "MONITORING username=" + AuthInfo.UserName + ", REQUEST username=" + userName;
+            if (AuthInfo.UserName != userName)
+            {
+                MonitoringLogger.InfoLogger.Debug("FAIL '" + debugInfo + "': " + noe);
+                return false;
+            }
+
+            if (AuthInfo.PassHash != pass)
+            {
+                MonitoringLogger.InfoLogger.Debug("FAIL authInfo:" + noe);
+                return false;
+            }
+
+            return true;
+        }
+
+        public void SaveAuthInfo(string userName, string pass)
+        {
+            lock (_saveLocker)
+            {
+                pass = pass ?? string.Empty;
+                var info = "SET NEW AUTH username=" + userName;
+                MonitoringLogger.InfoLogger.Debug(info);
+                using (var sHA1 = new SHA1Managed())
+                {
+                    var bytes = Encoding.UTF8.GetBytes(pass);
+                    var hash = sHA1.ComputeHash(bytes);
+                    pass = string.Join("", hash.Select(b => b.ToString("x2")).ToArray());
+                }
+
+                AuthInfo = new AuthInfo(userName, pass);
+                var authInfoJsonString = JsonConverter.SerializeObject(AuthInfo);
+                File.WriteAllText(MonitoringGlobals.AuthFile, authInfoJsonString);
+            }
+        }
+    }
+}
