@@ -3,6 +3,7 @@ using System.IO;
 using System.Threading.Tasks;
 
 using Autofac;
+using Autofac.Extensions.DependencyInjection;
 
 using MiroNex.Common;
 using MiroNex.Controllers;
@@ -64,6 +65,8 @@ namespace MiroNex
 
             builder.RegisterType<ProblemsDbProvider>().As<IProblemsProvider>().SingleInstance();
             builder.RegisterType<TotalMonitoringInfoProvider>().As<ITotalMonitoringInfoProvider>().SingleInstance();
+
+            builder.RegisterType<EmailNotificationSender>().As<INotificationSender>().SingleInstance();
 
             builder.RegisterType<AuthProvider>().As<IAuthProvider>().SingleInstance();
 

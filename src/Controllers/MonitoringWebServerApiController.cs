@@ -4,7 +4,7 @@ using System.IO.Compression;
 using MiroNex.WebJson;
 using Newtonsoft.Json;
 using System;
-using MonitoringLogger;
+using static MiroNex.MonitoringLogger;
 
 
 namespace MiroNex.Controllers

@@ -58,8 +58,7 @@ namespace MiroNex.ProblemsDetector
                 else
                     MonitoringLogger.ProblemsLogger.Info($"UNKNOWN MONITORING STATUS: {ServerId}");
 
-                // Stored as UTC but compared against DateTime.Now above.
-                _lastEmptyDateTime = DateTime.UtcNow;
+                _lastEmptyDateTime = DateTime.Now;
             }
             else
             {

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using Alarus;
-
 using BrirarelSdk.METransport;
 
 using Newtonsoft.Json;

@@ -1,6 +1,6 @@
 using MiroNex.WebJson;
 using Microsoft.AspNetCore.Mvc;
-using MonitoringLogger;
+using static MiroNex.MonitoringLogger;
 
 namespace MiroNex.Controllers.FilteredInfo
 {

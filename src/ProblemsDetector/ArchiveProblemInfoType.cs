@@ -1,0 +1,11 @@
+namespace MiroNex.ProblemsDetector
+{
+    public enum ArchiveProblemInfoType
+    {
+        ErrorAllDrives,
+        ErrorDb,
+        ErrorFrameSaving,
+        ErrorFramesShrinked,
+        BadSmartStatus
+    }
+}

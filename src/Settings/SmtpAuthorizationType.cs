@@ -1,0 +1,8 @@
+namespace MiroNex.Settings;
+
+public enum SmtpAuthorizationType
+{
+    Google,
+    Yandex,
+    Other
+}

@@ -1,0 +1,10 @@
+// Stand-in for the maker's SDK (not served by any registry): only the members MiroNex uses.
+namespace BrirarelSdk.METransport
+{
+    public enum StreamTypes
+    {
+        Main,
+        Alt,
+        Sound
+    }
+}
