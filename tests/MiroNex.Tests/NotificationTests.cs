@@ -78,6 +78,22 @@ public class NotificationTests
         await TestApp.WaitForAsync(async () => (await client.GetMessagesAsync(notMailed)).Count == 1);
         await Task.Delay(500);
         Assert.Single(mails);
+
+        // A send that fails is logged, and the archive fault is still stored once.
         listener.Stop();
+        var failing = Guid.NewGuid();
+        await client.SaveServersAsync(TestApp.Server(failing, "failing"));
+        var archiveError = new { Cameras = new object[0], Problems = new { ArchiveErrors = new { ErrorDb = true } } };
+        await TestApp.WaitForAsync(async () =>
+        {
+            await client.PushAsync(failing, archiveError);
+            return (await client.GetMessagesAsync(failing)).Count == 1;
+        });
+        for (var i = 0; i < 10; i++)
+        {
+            await client.PushAsync(failing, archiveError);
+            await Task.Delay(200);
+        }
+        Assert.Single(await client.GetMessagesAsync(failing));
     }
 }

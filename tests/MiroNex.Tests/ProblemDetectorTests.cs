@@ -64,6 +64,9 @@ public class ProblemDetectorTests
         Assert.Contains("Camera cam1 (127.0.0.6) on server faulty: no alternative video\t", faults);
         Assert.Contains("Camera cam2 (127.0.0.6) on server faulty: no sound\t", faults);
         Assert.Equal(5, faults.Count(message => message.StartsWith("Server faulty: ")));
+
+        using var scope = host.Services.CreateScope();
+        Assert.Equal(9, scope.ServiceProvider.GetRequiredService<ProblemsDbContext>().Problems.Count(problem => problem.ServerId == faulty));
     }
 
     [Fact]
