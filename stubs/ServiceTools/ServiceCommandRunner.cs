@@ -110,8 +110,10 @@ namespace ServiceTools
                 };
                 using (var process = Process.Start(startInfo))
                 {
+                    // Both pipes are drained at once, so a full error pipe can't stall the command.
+                    var error = process.StandardError.ReadToEndAsync();
                     Console.Write(process.StandardOutput.ReadToEnd());
-                    Console.Write(process.StandardError.ReadToEnd());
+                    Console.Write(error.Result);
                     process.WaitForExit();
                     if (process.ExitCode != 0)
                         Console.WriteLine($"{fileName} {arguments} failed with exit code {process.ExitCode}");
