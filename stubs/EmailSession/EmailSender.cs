@@ -28,7 +28,7 @@ namespace EmailSessionNamespace
             using (var client = new SmtpClient())
             {
                 await client.ConnectAsync(settings.SmtpServerAddress, settings.SmtpServerPort, SecureSocketOptions.Auto);
-                if (!string.IsNullOrEmpty(settings.SmtpUserName))
+                if (!string.IsNullOrEmpty(settings.SmtpUserName) && client.Capabilities.HasFlag(SmtpCapabilities.Authentication))
                     await client.AuthenticateAsync(settings.SmtpUserName, settings.SmtpServerPass);
                 await client.SendAsync(message);
                 await client.DisconnectAsync(true);

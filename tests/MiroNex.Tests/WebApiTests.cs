@@ -99,7 +99,7 @@ public class WebApiTests
     {
         using var host = TestApp.Start();
         var client = host.GetTestClient();
-        Guid plain = Guid.NewGuid(), zipped = Guid.NewGuid(), camera1 = Guid.NewGuid(), camera2 = Guid.NewGuid();
+        Guid plain = Guid.NewGuid(), zipped = Guid.NewGuid(), down = Guid.NewGuid(), camera1 = Guid.NewGuid(), camera2 = Guid.NewGuid();
         var serverInfo = new
         {
             ServerVersion = "1.0",
@@ -108,6 +108,7 @@ public class WebApiTests
 
         Assert.Equal(HttpStatusCode.OK, (await client.PushAsync(plain, serverInfo)).StatusCode);
         Assert.Equal(HttpStatusCode.Unauthorized, (await client.PushAsync(plain, serverInfo, "wrong")).StatusCode);
+        Assert.Equal(HttpStatusCode.OK, (await client.PushAsync(down, null)).StatusCode);
 
         var body = JsonConvert.SerializeObject(TestApp.WithAuth(new { ServerId = zipped, ServerInfo = serverInfo, Cameras = new object[0] }));
         var zippedBody = new MemoryStream();
@@ -119,15 +120,16 @@ public class WebApiTests
 
         Assert.Equal(HttpStatusCode.Unauthorized, (await client.GetAsync("/api/GetAllInfo?login=root&pass=wrong")).StatusCode);
         var all = JObject.Parse(await client.GetStringAsync("/api/GetAllInfo?" + TestApp.Auth));
-        Assert.Equal(2, all["Servers"].Count());
+        Assert.Equal(3, all["Servers"].Count());
 
         var filtered = await client.PostJsonAsync("/api/GetFilteredInfo?" + TestApp.Auth, new { AvailableServers = new[] { zipped }, AvailableChannels = new[] { camera2 } });
+        Assert.Equal(HttpStatusCode.OK, filtered.StatusCode);
         var servers = JObject.Parse(await filtered.Content.ReadAsStringAsync())["Servers"];
         Assert.Equal(zipped, (Guid)servers.Single()["ServerId"]);
         Assert.Equal(camera2, (Guid)servers.Single()["ServerInfo"]["Cameras"].Single()["Id"]);
 
         all = JObject.Parse(await client.GetStringAsync("/api/GetAllInfo?" + TestApp.Auth));
-        Assert.All(all["Servers"], server => Assert.Equal(2, server["ServerInfo"]["Cameras"].Count()));
+        Assert.All(all["Servers"].Where(server => (Guid)server["ServerId"] != down), server => Assert.Equal(2, server["ServerInfo"]["Cameras"].Count()));
     }
 
     [Fact]

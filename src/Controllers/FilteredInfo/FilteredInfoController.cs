@@ -61,9 +61,10 @@ namespace MiroNex.Controllers.FilteredInfo
 
             foreach (var server in allInfo.Servers)
             {
-                server.ServerInfo.Cameras = server.ServerInfo.Cameras.IntersectBy(
-                    availableChannels,
-                    static channel => channel.Id).ToList();
+                if (server.ServerInfo != null)
+                    server.ServerInfo.Cameras = server.ServerInfo.Cameras.IntersectBy(
+                        availableChannels,
+                        static channel => channel.Id).ToList();
                 server.Cameras = server.Cameras.IntersectBy(
                     availableChannels,
                     static channel => channel.Id).ToList();
