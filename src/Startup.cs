@@ -36,11 +36,11 @@ namespace MiroNex
 
             var exePath = AppDomain.CurrentDomain.BaseDirectory;
             var monitoringWebPath = Path.Combine(exePath, "MonitoringWeb");
-            if (!Directory.Exists(monitoringWebPath))
-                return;
-
-            var fileProvider = new PhysicalFileProvider(monitoringWebPath);
+            // Without the web folder the front end's files are missing, but the api routes are served.
+            IFileProvider fileProvider = Directory.Exists(monitoringWebPath) ? new PhysicalFileProvider(monitoringWebPath) : new NullFileProvider();
             var options = new FileServerOptions { EnableDefaultFiles = true, FileProvider = fileProvider };
+
+            app.UseResponseCompression();
 
             app.UseStaticFiles(new StaticFileOptions
             {
@@ -54,8 +54,6 @@ namespace MiroNex
             app.UseEndpoints(endpoints => endpoints.MapControllers());
 
             app.UseMiddleware<NotFoundMiddleware>();
-
-            app.UseResponseCompression();
         }
 
         public void ConfigureContainer(ContainerBuilder builder)

@@ -62,6 +62,7 @@ namespace MiroNex.ProblemsDetector
             }
             else
             {
+                _lastEmptyDateTime = DateTime.MaxValue;
                 Init();
 
                 var lastTimeMonitoringCame = monitoringInfo.Servers

@@ -74,11 +74,12 @@ namespace MiroNex.ProblemsDetector
             if (!TimeUtc.Equals(other.TimeUtc)) return false;
             if (!ProblemId.Equals(other.ProblemId)) return false;
             // Arrays are compared item by item, so equal contents in different arrays still match.
+            if (NotLocalizedArgs == null || other.NotLocalizedArgs == null) return NotLocalizedArgs == other.NotLocalizedArgs;
             if (NotLocalizedArgs.Length != other.NotLocalizedArgs.Length) return false;
 
             for(int i = 0; i < NotLocalizedArgs.Length; i++)
             {
-                if (!NotLocalizedArgs[i].Equals(other.NotLocalizedArgs[i])) return false;
+                if (!Equals(NotLocalizedArgs[i], other.NotLocalizedArgs[i])) return false;
             }
 
             return true;

@@ -32,8 +32,8 @@ namespace MiroNex.Settings
         public MonitoringStructureProvider(ISettingsProvider settingsProvider)
         {
             _settingsProvider = settingsProvider;
-            // The list is the one held by the settings object, so changes here also change what
-            // SettingsProvider serialises.
+            // A copy of the settings' list; every change here reaches the file through
+            // SaveMonitoringServers.
             _monitoringServersInfo = _settingsProvider.GetMonitoringStructureInfos();
 
             FillServersInfo();
@@ -208,12 +208,15 @@ namespace MiroNex.Settings
         /// </summary>
         private MonitoringServerInfo GetServer(Guid id)
         {
-            foreach (var monitoringStructure in _monitoringServersInfo)
+            lock (_locker)
             {
-                foreach (var server in monitoringStructure.Servers)
+                foreach (var monitoringStructure in _monitoringServersInfo)
                 {
-                    if (server.ServerId == id)
-                        return server;
+                    foreach (var server in monitoringStructure.Servers)
+                    {
+                        if (server.ServerId == id)
+                            return server;
+                    }
                 }
             }
 
@@ -222,14 +225,17 @@ namespace MiroNex.Settings
 
         private MonitoringCameraInfo GetCamera(Guid id)
         {
-            foreach (var monitoringStructure in _monitoringServersInfo)
+            lock (_locker)
             {
-                foreach (var server in monitoringStructure.Servers)
+                foreach (var monitoringStructure in _monitoringServersInfo)
                 {
-                    foreach (var camera in server.CameraInfos)
+                    foreach (var server in monitoringStructure.Servers)
                     {
-                        if (camera.CameraId == id)
-                            return camera;
+                        foreach (var camera in server.CameraInfos)
+                        {
+                            if (camera.CameraId == id)
+                                return camera;
+                        }
                     }
                 }
             }

@@ -62,7 +62,9 @@ namespace MiroNex.Settings
         {
             lock (_objLocker)
             {
-                _settings.SaveMonitoringServersInfo(monitoringStructure);
+                // A copy, so a save of the language or e-mail never meets the list while the
+                // structure provider changes it under its own lock.
+                _settings.SaveMonitoringServersInfo(JsonConverter.DeserializeObject<List<MonitoringStructureInfo>>(JsonConverter.SerializeObject(monitoringStructure)));
                 SaveSettings();
             }
         }
@@ -71,9 +73,9 @@ namespace MiroNex.Settings
         {
             lock (_objLocker)
             {
-                // Hands out the live list, which MonitoringStructureProvider then changes outside
-                // this lock.
-                return _settings.MonitoringServersInfo;
+                // Hands out a copy; MonitoringStructureProvider changes it under its own lock and
+                // hands it back through SaveMonitoringServers.
+                return JsonConverter.DeserializeObject<List<MonitoringStructureInfo>>(JsonConverter.SerializeObject(_settings.MonitoringServersInfo));
             }
         }
        
@@ -107,8 +109,7 @@ namespace MiroNex.Settings
 		}
 
         /// <summary>
-        /// Callers hold _objLocker. Write errors are only logged, so memory and file may then
-        /// differ.
+        /// Callers hold _objLocker. Write errors are logged and thrown on to the caller.
         /// </summary>
         private void SaveSettings()
         {
@@ -121,6 +122,7 @@ namespace MiroNex.Settings
             catch (Exception ex)
             {
                 MonitoringLogger.ErrorLogger.Error(ex, "can't read monitoring settings");
+                throw;
             }
         }
     }

@@ -98,6 +98,11 @@ public class ProblemDetectorTests
 
         var unauthorized = await client.GetAsync("/api/GetWithFilter?jsonData={}&login=root&pass=wrong");
         Assert.Equal(System.Net.HttpStatusCode.Unauthorized, unauthorized.StatusCode);
+
+        // Problems without arguments, or with a null argument, compare without throwing.
+        Assert.True(new Problem().Equals(new Problem()));
+        Assert.False(new Problem().Equals(new Problem(Guid.Empty, new object[0])));
+        Assert.True(new Problem(ComputerNotResponsingId, new object[] { null, "h" }).Equals(new Problem(ComputerNotResponsingId, new object[] { null, "h" })));
     }
 
     [Fact]

@@ -91,6 +91,16 @@ public class WebApiTests
             Assert.Equal("b2", structure.GetServerNameById(b));
             Assert.Equal(new[] { camera }, structure.GetCamerasByServerId(a));
             Assert.Empty(structure.GetCamerasByServerId(c));
+
+            // Lookups run on the detector's thread while requests save systems.
+            var saving = Task.Run(() =>
+            {
+                for (var i = 0; i < 200; i++)
+                    structure.SaveMonitoringServers(new MonitoringStructureInfo(Guid.NewGuid(), new List<MonitoringServerInfo> { new MonitoringServerInfo("s" + i, "127.0.0.5", Guid.NewGuid(), new List<MonitoringCameraInfo>()) }));
+            });
+            while (!saving.IsCompleted)
+                Assert.Equal(string.Empty, structure.GetCameraNameById(Guid.NewGuid()));
+            await saving;
         }
     }
 
