@@ -64,7 +64,7 @@ namespace MiroNex.Settings
             {
                 // A copy, so a save of the language or e-mail never meets the list while the
                 // structure provider changes it under its own lock.
-                _settings.SaveMonitoringServersInfo(JsonConverter.DeserializeObject<List<MonitoringStructureInfo>>(JsonConverter.SerializeObject(monitoringStructure)));
+                _settings.SaveMonitoringServersInfo(CopyStructure(monitoringStructure));
                 SaveSettings();
             }
         }
@@ -75,7 +75,7 @@ namespace MiroNex.Settings
             {
                 // Hands out a copy; MonitoringStructureProvider changes it under its own lock and
                 // hands it back through SaveMonitoringServers.
-                return JsonConverter.DeserializeObject<List<MonitoringStructureInfo>>(JsonConverter.SerializeObject(_settings.MonitoringServersInfo));
+                return CopyStructure(_settings.MonitoringServersInfo);
             }
         }
        
@@ -107,6 +107,11 @@ namespace MiroNex.Settings
 
             return defaultSettings;
 		}
+
+        private static List<MonitoringStructureInfo> CopyStructure(List<MonitoringStructureInfo> monitoringStructure)
+        {
+            return JsonConverter.DeserializeObject<List<MonitoringStructureInfo>>(JsonConverter.SerializeObject(monitoringStructure));
+        }
 
         /// <summary>
         /// Callers hold _objLocker. Write errors are logged and thrown on to the caller.
