@@ -16,5 +16,13 @@ namespace MiroNex.Common
         {
             return JsonConvert.DeserializeObject<T>(json);
         }
+
+        /// <summary>
+        /// A deep copy made through JSON text, sharing nothing with the value.
+        /// </summary>
+        public static T Copy<T>(T value)
+        {
+            return DeserializeObject<T>(SerializeObject(value));
+        }
     }
 }

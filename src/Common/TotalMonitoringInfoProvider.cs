@@ -30,8 +30,7 @@ namespace MiroNex.Common
         {
             lock (_locker)
             {
-                var json = JsonConverter.SerializeObject(_servers.Values.ToList());
-                return new TotalMonitoringInfo(JsonConverter.DeserializeObject<List<WorkstationInfo>>(json));
+                return new TotalMonitoringInfo(JsonConverter.Copy(_servers.Values.ToList()));
             }
         }
     }

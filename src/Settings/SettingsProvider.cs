@@ -64,7 +64,7 @@ namespace MiroNex.Settings
             {
                 // A copy, so a save of the language or e-mail never meets the list while the
                 // structure provider changes it under its own lock.
-                _settings.SaveMonitoringServersInfo(CopyStructure(monitoringStructure));
+                _settings.SaveMonitoringServersInfo(JsonConverter.Copy(monitoringStructure));
                 SaveSettings();
             }
         }
@@ -75,7 +75,7 @@ namespace MiroNex.Settings
             {
                 // Hands out a copy; MonitoringStructureProvider changes it under its own lock and
                 // hands it back through SaveMonitoringServers.
-                return CopyStructure(_settings.MonitoringServersInfo);
+                return JsonConverter.Copy(_settings.MonitoringServersInfo);
             }
         }
        
@@ -107,11 +107,6 @@ namespace MiroNex.Settings
 
             return defaultSettings;
 		}
-
-        private static List<MonitoringStructureInfo> CopyStructure(List<MonitoringStructureInfo> monitoringStructure)
-        {
-            return JsonConverter.DeserializeObject<List<MonitoringStructureInfo>>(JsonConverter.SerializeObject(monitoringStructure));
-        }
 
         /// <summary>
         /// Callers hold _objLocker. Write errors are logged and thrown on to the caller.
