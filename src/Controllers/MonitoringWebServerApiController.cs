@@ -328,8 +328,8 @@ namespace MiroNex.Controllers
         }
 
         [Route("SetAuth")]
-        [HttpGet]
-        public async Task<IActionResult> SetAuth(string login, string pass, string newLogin, string newPass)
+        [HttpPost]
+        public async Task<IActionResult> SetAuth([FromForm] string login, [FromForm] string pass, [FromForm] string newLogin, [FromForm] string newPass)
         {
             try
             {

@@ -12,6 +12,7 @@ namespace MiroNex.Settings
     {
         AuthInfo AuthInfo { get; set; }
         private readonly object _saveLocker = new object();
+        private const int PassHashIterations = 100000;
         public AuthProvider()
         {
             lock (_saveLocker)
@@ -44,7 +45,7 @@ namespace MiroNex.Settings
                 return false;
             }
 
-            if (AuthInfo.PassHash != pass)
+            if (HashPass(pass, AuthInfo.PassHash) != AuthInfo.PassHash)
             {
                 MonitoringLogger.InfoLogger.Debug("FAIL authInfo:" + noe);
                 return false;
@@ -66,11 +67,26 @@ namespace MiroNex.Settings
                     var hash = sHA1.ComputeHash(bytes);
                     pass = string.Join("", hash.Select(b => b.ToString("x2")).ToArray());
                 }
+                pass = HashPass(pass, Convert.ToBase64String(RandomNumberGenerator.GetBytes(16)) + ":");
 
                 AuthInfo = new AuthInfo(userName, pass);
                 var authInfoJsonString = JsonConverter.SerializeObject(AuthInfo);
                 File.WriteAllText(MonitoringGlobals.AuthFile, authInfoJsonString);
             }
+        }
+
+        /// <summary>
+        /// Hashes pass, the SHA-1 hex that clients send, with the salt of savedHash ("salt:hash" in base64).
+        /// A hash saved without salt is that SHA-1 hex itself, so pass is returned as it is.
+        /// </summary>
+        private static string HashPass(string pass, string savedHash)
+        {
+            var parts = savedHash.Split(':');
+            if (parts.Length != 2)
+                return pass;
+
+            var hash = Rfc2898DeriveBytes.Pbkdf2(pass ?? string.Empty, Convert.FromBase64String(parts[0]), PassHashIterations, HashAlgorithmName.SHA512, 32);
+            return parts[0] + ":" + Convert.ToBase64String(hash);
         }
     }
 }

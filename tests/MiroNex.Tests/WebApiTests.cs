@@ -37,13 +37,18 @@ public class WebApiTests
     [Fact]
     public async Task SignIn_ChecksPairAndKeepsNewPairAfterRestart()
     {
+        static Task<HttpResponseMessage> SetAuthAsync(HttpClient client, string pass) => client.PostAsync("/api/SetAuth",
+            new FormUrlEncodedContent(new Dictionary<string, string> { ["login"] = TestApp.Login, ["pass"] = pass, ["newLogin"] = "admin", ["newPass"] = "secret" }));
+
         using (var host = TestApp.Start())
         {
             var client = host.GetTestClient();
             Assert.Equal(HttpStatusCode.OK, (await client.GetAsync("/api/CheckAuthInfo?" + TestApp.Auth)).StatusCode);
             Assert.Equal(HttpStatusCode.Unauthorized, (await client.GetAsync("/api/CheckAuthInfo?login=root&pass=wrong")).StatusCode);
-            Assert.Equal(HttpStatusCode.Unauthorized, (await client.GetAsync("/api/SetAuth?login=root&pass=wrong&newLogin=admin&newPass=secret")).StatusCode);
-            Assert.Equal(HttpStatusCode.OK, (await client.GetAsync("/api/SetAuth?" + TestApp.Auth + "&newLogin=admin&newPass=secret")).StatusCode);
+            Assert.Equal(HttpStatusCode.Unauthorized, (await SetAuthAsync(client, "wrong")).StatusCode);
+            Assert.Equal(HttpStatusCode.OK, (await SetAuthAsync(client, TestApp.Pass)).StatusCode);
+            // Salted, not the SHA-1 hex that clients send.
+            Assert.DoesNotContain("e5e9fa1ba31ecd1ae84f75caaa474f3a663f05f4", File.ReadAllText(MonitoringGlobals.AuthFile));
         }
 
         using (var host = TestApp.Start())
@@ -54,6 +59,11 @@ public class WebApiTests
             Assert.Equal(HttpStatusCode.OK, (await client.GetAsync("/api/CheckAuthInfo?" + newAuth)).StatusCode);
             Assert.Equal(HttpStatusCode.Unauthorized, (await client.GetAsync("/api/CheckAuthInfo?" + TestApp.Auth)).StatusCode);
         }
+
+        // A file saved before the salt still signs in.
+        File.WriteAllText(MonitoringGlobals.AuthFile, "{\"UserName\":\"root\",\"PassHash\":\"" + TestApp.Pass + "\"}");
+        using (var host = TestApp.Start())
+            Assert.Equal(HttpStatusCode.OK, (await host.GetTestClient().GetAsync("/api/CheckAuthInfo?" + TestApp.Auth)).StatusCode);
     }
 
     [Fact]
