@@ -16,7 +16,7 @@ public static class MonitoringLogger
 
     public static void CreateLogger()
     {
-        var appName = "Logs_";
+        var logFolderPrefix = "Logs_";
         var dateFormat = "yyyy-MM-dd#HH_mm_ss";
         var dateTemplate = "{0:" + dateFormat + "}";
 
@@ -24,18 +24,18 @@ public static class MonitoringLogger
             ? AppDomain.CurrentDomain.BaseDirectory
             : Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
 
-        var pathToFile = Path.Combine(logDir, "Brirarel", appName + "MiroNex", string.Format(dateTemplate, DateTime.Now));
+        var pathToFile = Path.Combine(logDir, "Brirarel", logFolderPrefix + "MiroNex", string.Format(dateTemplate, DateTime.Now));
         var logPath = pathToFile;
 
         var config = new LoggingConfiguration();
 
         // Step 2. Create targets
-        var ct = new ColoredConsoleTarget();
-        ct.Layout = "[${date:format=yyyy-MM-dd HH\\:mm\\:ss.fff} ${level}] ${message}";
-        config.AddTarget("console", ct);
+        var console = new ColoredConsoleTarget();
+        console.Layout = "[${date:format=yyyy-MM-dd HH\\:mm\\:ss.fff} ${level}] ${message}";
+        config.AddTarget("console", console);
 
-        var rule1 = new LoggingRule("*", LogLevel.Trace, ct);
-        config.LoggingRules.Add(rule1);
+        var consoleRule = new LoggingRule("*", LogLevel.Trace, console);
+        config.LoggingRules.Add(consoleRule);
 
 
         var info = new FileTarget { FileName = logPath + "/InfoLog.log" };

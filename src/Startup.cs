@@ -26,12 +26,12 @@ namespace MiroNex
     {
         public void Configure(IApplicationBuilder app)
         {
-            var webApplicationLiveTime = app.ApplicationServices.GetAutofacRoot();
-            var settingsProvider = webApplicationLiveTime.Resolve<IMonitoringStructureProvider>();
-            var problemsProvider = webApplicationLiveTime.Resolve<IProblemsProvider>();
-            var totalMonitoringInfoProvider = webApplicationLiveTime.Resolve<ITotalMonitoringInfoProvider>();
+            var lifetimeScope = app.ApplicationServices.GetAutofacRoot();
+            var monitoringStructureProvider = lifetimeScope.Resolve<IMonitoringStructureProvider>();
+            var problemsProvider = lifetimeScope.Resolve<IProblemsProvider>();
+            var totalMonitoringInfoProvider = lifetimeScope.Resolve<ITotalMonitoringInfoProvider>();
 
-            var problemDetector = new ProblemDetector(settingsProvider, problemsProvider, totalMonitoringInfoProvider);
+            var problemDetector = new ProblemDetector(monitoringStructureProvider, problemsProvider, totalMonitoringInfoProvider);
             _ = Task.Run(() => problemDetector.StartChecking());
 
             var exePath = AppDomain.CurrentDomain.BaseDirectory;

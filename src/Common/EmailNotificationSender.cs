@@ -21,7 +21,7 @@ namespace MiroNex.Common
             ProblemIdentifiers.MainVideoErrorId, ProblemIdentifiers.AltVideoErrorId, ProblemIdentifiers.SoundErrorId
         };
 
-        private readonly IEmailSender<ServiceEmailSettings> _notificationSender = new EmailSender();
+        private readonly IEmailSender<ServiceEmailSettings> _emailSender = new EmailSender();
 
         public EmailNotificationSender(ISettingsProvider settingsProvider, IMonitoringStructureProvider monitoringStructureProvider)
         {
@@ -39,7 +39,7 @@ namespace MiroNex.Common
             var serviceEmailSettings = ConvertEmailSettings(settings);
             var messageTitle = GetEmailSubject(problem);
             var message = GetEmailMessageBody(problem);
-            await _notificationSender.SendEmailAsync(messageTitle, message, serviceEmailSettings);
+            await _emailSender.SendEmailAsync(messageTitle, message, serviceEmailSettings);
         }
         
         private bool ShouldSendNotification(Problem notification, EmailSettings settings)
@@ -96,12 +96,12 @@ namespace MiroNex.Common
 
         private string GetEmailMessageBody(Problem notification)
         {
-            var cameraName = _monitoringStructureProvider.GetServerNameById(notification.ServerId);
-            var cameraIp = _monitoringStructureProvider.GetServerIpById(notification.ServerId);
-            var cameraNameProblem = new Problem(Guid.Empty, [cameraName, cameraIp]);
-            var cameraNameTranslted = cameraNameProblem.GetLozalizedDescription(_settingsProvider.GetEmailSettings().LanguageLocale);
-            var problemDescription = notification.GetLozalizedDescription(_settingsProvider.GetEmailSettings().LanguageLocale);
-            return cameraNameTranslted + "\n" + problemDescription;
+            var serverName = _monitoringStructureProvider.GetServerNameById(notification.ServerId);
+            var serverIp = _monitoringStructureProvider.GetServerIpById(notification.ServerId);
+            var serverNameProblem = new Problem(Guid.Empty, [serverName, serverIp]);
+            var serverNameTranslated = serverNameProblem.GetLocalizedDescription(_settingsProvider.GetEmailSettings().LanguageLocale);
+            var problemDescription = notification.GetLocalizedDescription(_settingsProvider.GetEmailSettings().LanguageLocale);
+            return serverNameTranslated + "\n" + problemDescription;
         }
         
         private string GetEmailSubject(Problem notification)

@@ -105,14 +105,14 @@ namespace MiroNex.Controllers
             foreach (var problem in problems)
             {
                 // The tab at the end of the description is part of the text sent to the browser.
-                var result = $"{problem.GetLozalizedDescription(filter.LanguageLocale)}\t";
+                var result = $"{problem.GetLocalizedDescription(filter.LanguageLocale)}\t";
                 // The name is looked up by id each time, so problems from detached servers depend
                 // on what that lookup returns.
-                var servername = _monitoringStructureProvider.GetServerNameById(problem.ServerId);
+                var serverName = _monitoringStructureProvider.GetServerNameById(problem.ServerId);
 
                 // Displayed in server local time as dd.MM.yyyy HH:mm:ss; the UTC time is kept for
                 // sorting.
-                allBrowserNotification.Add(new BrowserProblems(problem.Id, result, problem.TimeUtc.ToLocalTime().ToString("dd.MM.yyyy HH:mm:ss"), servername, problem.AutoIncId, problem.TimeUtc));
+                allBrowserNotification.Add(new BrowserProblems(problem.Id, result, problem.TimeUtc.ToLocalTime().ToString("dd.MM.yyyy HH:mm:ss"), serverName, problem.AutoIncId, problem.TimeUtc));
             }
 
             // The auto-increment index leads so the newest record comes first; UTC time only

@@ -142,13 +142,13 @@ namespace MiroNex.Controllers
 
         [Route("SaveMonitoringServers")]
         [HttpPost]
-        public async Task<IActionResult> SaveMonitoringServers([FromBody] SerializedDataWithAuth<MonitoringStructureInfo> context)
+        public async Task<IActionResult> SaveMonitoringServers([FromBody] SerializedDataWithAuth<MonitoringStructureInfo> request)
         {
             try
             {
-                var login = context.Login;
-                var pass = context.Password;
-                var monitoringStructureInfo = context.Data;
+                var login = request.Login;
+                var pass = request.Password;
+                var monitoringStructureInfo = request.Data;
 
                 if (!_monitoringWebApiService.CheckAuthInfo(login, pass, "SaveMonitoringServers"))
                     return Unauthorized();
@@ -226,7 +226,7 @@ namespace MiroNex.Controllers
                 if (!this._monitoringWebApiService.CheckAuthInfo(login, pass, "SetEmailSettings"))
                     return this.Unauthorized();
                 var emailSettings = this._monitoringWebApiService.GetEmailSettings();
-                var smptAuthType = emailSettings.SmtpAuthorizationType;
+                var smtpAuthType = emailSettings.SmtpAuthorizationType;
 
                 var emailSettingsDto = new EmailSettingsDto()
                 {
@@ -235,10 +235,10 @@ namespace MiroNex.Controllers
                     SendServerErrors = emailSettings.SendServerType,
                     SendCameraErrors = emailSettings.SendCameraType,
                     SendOtherErrors = emailSettings.SendOtherType,
-                    SmtpAuthorizationType = smptAuthType
+                    SmtpAuthorizationType = smtpAuthType
                 };
 
-                switch (smptAuthType)
+                switch (smtpAuthType)
                 {
                     case SmtpAuthorizationType.Google:
                         emailSettingsDto.OauthAddress = emailSettings.GoogleAddress;
@@ -256,7 +256,7 @@ namespace MiroNex.Controllers
                         emailSettingsDto.SmtpUserName = emailSettings.SmtpUserName;
                         break;
                     default:
-                        throw new ArgumentOutOfRangeException($"Unknown SmtpAuthorizationType value: {smptAuthType}");
+                        throw new ArgumentOutOfRangeException($"Unknown SmtpAuthorizationType value: {smtpAuthType}");
                 }
 
                 return Ok(emailSettingsDto);
@@ -270,48 +270,48 @@ namespace MiroNex.Controllers
 
         [Route("emailsettings")]
         [HttpPost]
-        public async Task<IActionResult> SaveMonitoringEmailSettings([FromBody]EmailSettingsDto emailSettingsJson, string login, string pass)
+        public async Task<IActionResult> SaveMonitoringEmailSettings([FromBody]EmailSettingsDto emailSettingsDto, string login, string pass)
         {
             try
             {
                 if (!this._monitoringWebApiService.CheckAuthInfo(login, pass, "SetEmailSettings"))
                     return this.Unauthorized();
 
-                var smptAuthType = emailSettingsJson.SmtpAuthorizationType;
+                var smtpAuthType = emailSettingsDto.SmtpAuthorizationType;
 
                 var emailSettings = new EmailSettings()
                 {
-                    AdressFrom = emailSettingsJson.AddressFrom,
-                    LanguageLocale = emailSettingsJson.MailLocale,
-                    SendServerType = emailSettingsJson.SendServerErrors,
-                    SendCameraType = emailSettingsJson.SendCameraErrors,
-                    SendOtherType = emailSettingsJson.SendOtherErrors,
-                    SmtpAuthorizationType = smptAuthType
+                    AdressFrom = emailSettingsDto.AddressFrom,
+                    LanguageLocale = emailSettingsDto.MailLocale,
+                    SendServerType = emailSettingsDto.SendServerErrors,
+                    SendCameraType = emailSettingsDto.SendCameraErrors,
+                    SendOtherType = emailSettingsDto.SendOtherErrors,
+                    SmtpAuthorizationType = smtpAuthType
                 };
 
                 bool isAddressFromIsEmpty;
-                switch (smptAuthType)
+                switch (smtpAuthType)
                 {
                     case SmtpAuthorizationType.Google:
-                        emailSettings.GoogleAddress = emailSettingsJson.OauthAddress;
-                        emailSettings.GoogleRefreshToken = emailSettingsJson.OauthRefreshToken;
+                        emailSettings.GoogleAddress = emailSettingsDto.OauthAddress;
+                        emailSettings.GoogleRefreshToken = emailSettingsDto.OauthRefreshToken;
                         isAddressFromIsEmpty = string.IsNullOrEmpty(emailSettings.GoogleAddress);
                         break;
                     case SmtpAuthorizationType.Yandex:
-                        emailSettings.YandexAddress = emailSettingsJson.OauthAddress;
-                        emailSettings.YandexRefreshToken = emailSettingsJson.OauthRefreshToken;
+                        emailSettings.YandexAddress = emailSettingsDto.OauthAddress;
+                        emailSettings.YandexRefreshToken = emailSettingsDto.OauthRefreshToken;
                         isAddressFromIsEmpty = string.IsNullOrEmpty(emailSettings.YandexAddress);
                         break;
                     case SmtpAuthorizationType.Other:
-                        emailSettings.SmtpServerAdress = emailSettingsJson.SmtpServerAddress;
-                        emailSettings.SmtpServerPass = emailSettingsJson.SmtpServerPass;
-                        emailSettings.SmtpServerPort = emailSettingsJson.SmtpServerPort;
-                        emailSettings.AdressTo = emailSettingsJson.AddressTo;
-                        emailSettings.SmtpUserName = emailSettingsJson.SmtpUserName;
+                        emailSettings.SmtpServerAdress = emailSettingsDto.SmtpServerAddress;
+                        emailSettings.SmtpServerPass = emailSettingsDto.SmtpServerPass;
+                        emailSettings.SmtpServerPort = emailSettingsDto.SmtpServerPort;
+                        emailSettings.AdressTo = emailSettingsDto.AddressTo;
+                        emailSettings.SmtpUserName = emailSettingsDto.SmtpUserName;
                         isAddressFromIsEmpty = string.IsNullOrEmpty(emailSettings.AdressFrom);
                         break;
                     default:
-                        throw new ArgumentOutOfRangeException($"Unknown SmtpAuthorizationType value: {smptAuthType}");
+                        throw new ArgumentOutOfRangeException($"Unknown SmtpAuthorizationType value: {smtpAuthType}");
                 }
 
                 if (isAddressFromIsEmpty)

@@ -59,9 +59,9 @@ namespace MiroNex.ProblemsDetector
             await CheckErrorTypeAsync(serverProblemInfo.ServerId, Type, actualMonitoringInfo);
         }
 
-        private async Task CheckErrorTypeAsync(Guid serverId, ArchiveProblemInfoType type, ServerMonitoringInfo mi)
+        private async Task CheckErrorTypeAsync(Guid serverId, ArchiveProblemInfoType type, ServerMonitoringInfo monitoringInfo)
         {
-            var isErrorInMonitoring = ArchiveProblemInfoTypeHelper.IsTypeErrorInList(type, mi.Problems.ArchiveErrors);
+            var isErrorInMonitoring = ArchiveProblemInfoTypeHelper.IsTypeErrorInList(type, monitoringInfo.Problems.ArchiveErrors);
             // Raises once per fault: nothing more is saved until the status is cleared.
             if (!IsErrorStatus && Type == type && isErrorInMonitoring)
             {

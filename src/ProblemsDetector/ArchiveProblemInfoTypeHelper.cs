@@ -36,7 +36,7 @@ namespace MiroNex.ProblemsDetector
                 case ArchiveProblemInfoType.ErrorDb: return ProblemIdentifiers.ArchiveDbIsBrokenId;
                 case ArchiveProblemInfoType.ErrorFrameSaving: return ProblemIdentifiers.ArchiveFrameSavingIsBrokenId;
                 case ArchiveProblemInfoType.ErrorFramesShrinked: return ProblemIdentifiers.ArchiveFramesShrinkedIsBrokenId;
-                case ArchiveProblemInfoType.BadSmartStatus: return ProblemIdentifiers.BadDriveSmartStatus;
+                case ArchiveProblemInfoType.BadSmartStatus: return ProblemIdentifiers.BadDriveSmartStatusId;
             }
 
             return Guid.Empty;

@@ -86,16 +86,16 @@ namespace MiroNex.ProblemsDetector
 
         private async Task GenerateMonitoringErrorAsync()
         {
-            var oldMonitoringinfo = _totalMonitoringInfoProvider.GetTotalMonitoringInfo().Servers
+            var oldMonitoringInfo = _totalMonitoringInfoProvider.GetTotalMonitoringInfo().Servers
                 .FirstOrDefault(a => a.ServerId == ServerId);
 
-            if (oldMonitoringinfo != null)
+            if (oldMonitoringInfo != null)
             {
                 // Dropping the stale details keeps them from being shown as current while the
                 // server is silent.
-                oldMonitoringinfo.ComputerInfo = null;
-                oldMonitoringinfo.ServerInfo = null;
-                _totalMonitoringInfoProvider.SaveServerMonitoringInfo(oldMonitoringinfo);
+                oldMonitoringInfo.ComputerInfo = null;
+                oldMonitoringInfo.ServerInfo = null;
+                _totalMonitoringInfoProvider.SaveServerMonitoringInfo(oldMonitoringInfo);
             }
 
             UpdateErrorStatus(true);
@@ -104,8 +104,8 @@ namespace MiroNex.ProblemsDetector
             var serverIp = _monitoringStructureProvider.GetServerIpById(ServerId);
             MonitoringLogger.ProblemsLogger.Info($"Generate COMPUTER Error \n\tServerId = {ServerId}, \n\tserverName = {serverName}, \n\tserverIp = {serverIp}");
 
-            var notLocalizArgs = new object[] { serverName, serverIp };
-            var problem = new Problem(ProblemIdentifiers.ComputerNotResponsingId, notLocalizArgs, ServerId, DateTime.UtcNow, Guid.NewGuid(), Guid.Empty);
+            var notLocalizedArgs = new object[] { serverName, serverIp };
+            var problem = new Problem(ProblemIdentifiers.ComputerNotResponsingId, notLocalizedArgs, ServerId, DateTime.UtcNow, Guid.NewGuid(), Guid.Empty);
             await _problemsProvider.SaveProblemAsync(problem);
         }
 

@@ -50,7 +50,7 @@ namespace MiroNex.ProblemsDetector
         /// An unknown locale falls back to "en"; a ProblemId with no description throws
         /// KeyNotFoundException.
         /// </summary>
-        public string GetLozalizedDescription(string locale)
+        public string GetLocalizedDescription(string locale)
         {
             if (!ProblemsLocalization.TranslatedDescriptionsDictionary.TryGetValue(locale, out var descriptions))
                 descriptions = ProblemsLocalization.TranslatedDescriptionsDictionary["en"];//default

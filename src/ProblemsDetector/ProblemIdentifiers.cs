@@ -19,11 +19,6 @@ namespace MiroNex.ProblemsDetector
         public static Guid ArchiveFrameSavingIsBrokenId = Guid.Parse("cd0b08c4-7628-4187-a271-41e6d5e7e242");
         public static Guid ArchiveDbIsBrokenId = Guid.Parse("450a0e34-21c5-40b3-bd7a-14866c5e96cb");
         public static Guid ArchiveFramesShrinkedIsBrokenId = Guid.Parse("0ae19eed-cc8a-4683-aa66-6d8879a564ba");
-
-        /// <summary>
-        /// Unlike the other members this one has no Id suffix, but it is used the same way as a
-        /// problem id.
-        /// </summary>
-        public static Guid BadDriveSmartStatus = Guid.Parse("{336D9B9B-BEAB-4A33-A00C-8135CDCC3CF9}");
+        public static Guid BadDriveSmartStatusId = Guid.Parse("{336D9B9B-BEAB-4A33-A00C-8135CDCC3CF9}");
     }
 }

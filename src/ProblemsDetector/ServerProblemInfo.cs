@@ -17,7 +17,7 @@ namespace MiroNex.ProblemsDetector
 
         public Guid ServerId { get; }
         public List<CameraProblemInfo> Cameras { get; }
-        public List<ArchiveProblemInfo> ArchiveProblemInfo { get;  }
+        public List<ArchiveProblemInfo> ArchiveProblemInfos { get;  }
 
         public ServerProblemInfo(List<CameraProblemInfo> cameras, Guid serverId, IMonitoringStructureProvider monitoringStructureProvider, IProblemsProvider problemsProvider, ITotalMonitoringInfoProvider totalMonitoringInfoProvider)
         {
@@ -29,7 +29,7 @@ namespace MiroNex.ProblemsDetector
             ServerId = serverId;
 
             // One tracker per archive fault kind; each keeps its own error state for this server.
-            ArchiveProblemInfo = new List<ArchiveProblemInfo>()
+            ArchiveProblemInfos = new List<ArchiveProblemInfo>()
             {
                 new (ArchiveProblemInfoType.ErrorAllDrives, monitoringStructureProvider, _problemsProvider),
                 new (ArchiveProblemInfoType.ErrorDb, monitoringStructureProvider, _problemsProvider),
@@ -105,7 +105,7 @@ namespace MiroNex.ProblemsDetector
 
         private async Task CheckArchiveServerProblemsAsync(ServerMonitoringInfo monitoringInfo)
         {
-            foreach (var archiveProblemInfo in ArchiveProblemInfo)
+            foreach (var archiveProblemInfo in ArchiveProblemInfos)
                 await archiveProblemInfo.CheckArchiveProblemsAsync(this, monitoringInfo);
         }
 

@@ -38,16 +38,16 @@ namespace MiroNex.Settings
 
         public bool IsUserExists(string userName, string pass, string debugInfo)
         {
-            var noe = "MONITORING username=" + AuthInfo.UserName + ", REQUEST username=" + userName;
+            var userNames = "MONITORING username=" + AuthInfo.UserName + ", REQUEST username=" + userName;
             if (AuthInfo.UserName != userName)
             {
-                MonitoringLogger.InfoLogger.Debug("FAIL '" + debugInfo + "': " + noe);
+                MonitoringLogger.InfoLogger.Debug("FAIL '" + debugInfo + "': " + userNames);
                 return false;
             }
 
             if (HashPass(pass, AuthInfo.PassHash) != AuthInfo.PassHash)
             {
-                MonitoringLogger.InfoLogger.Debug("FAIL authInfo:" + noe);
+                MonitoringLogger.InfoLogger.Debug("FAIL authInfo:" + userNames);
                 return false;
             }
 
