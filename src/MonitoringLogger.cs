@@ -24,12 +24,11 @@ public static class MonitoringLogger
             ? AppDomain.CurrentDomain.BaseDirectory
             : Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
 
-        var pathToFile = Path.Combine(logDir, "Brirarel", logFolderPrefix + "MiroNex", string.Format(dateTemplate, DateTime.Now));
-        var logPath = pathToFile;
+        var logPath = Path.Combine(logDir, MonitoringGlobals.Brand, logFolderPrefix + MonitoringGlobals.AppName, string.Format(dateTemplate, DateTime.Now));
 
         var config = new LoggingConfiguration();
 
-        // Step 2. Create targets
+        // Create targets
         var console = new ColoredConsoleTarget();
         console.Layout = "[${date:format=yyyy-MM-dd HH\\:mm\\:ss.fff} ${level}] ${message}";
         config.AddTarget("console", console);
@@ -71,7 +70,7 @@ public static class MonitoringLogger
         var problemRule = new LoggingRule("problem", LogLevel.Debug, problem);
         config.LoggingRules.Add(problemRule);
 
-        // Step 5. Activate the configuration
+        // Activate the configuration
         LogManager.Configuration = config;
     }
 }

@@ -62,7 +62,7 @@ namespace MiroNex.Common
             return settings.SendOtherType;
         }
 
-        private ServiceEmailSettings ConvertEmailSettings(MiroNex.Settings.EmailSettings settings)
+        private ServiceEmailSettings ConvertEmailSettings(EmailSettings settings)
         {
             var res = new ServiceEmailSettings
             {
@@ -116,8 +116,7 @@ namespace MiroNex.Common
             if (_camerasTypes.Contains(problemId))
                 problemId = ProblemIdentifiers.MainVideoErrorId;
 
-            var subjectValue = subjectDictionary[problemId];
-            return subjectValue;
+            return subjectDictionary[problemId];
         }
         
         private string[] SplitAddresses(string addresses)

@@ -50,9 +50,7 @@ namespace MiroNex.Controllers
 
         public string GetLanguage()
         {
-            var language = _settingsProvider.GetLanguage();
-
-            return language;
+            return _settingsProvider.GetLanguage();
         }
 
         public void SaveMonitoringInfo(WorkstationInfo monitoringInfo)
@@ -62,9 +60,7 @@ namespace MiroNex.Controllers
         
         public TotalMonitoringInfo GetAllInfo()
         {
-            var totalMonitoringInfo = _totalMonitoringInfoProvider.GetTotalMonitoringInfo();
-
-            return totalMonitoringInfo;
+            return _totalMonitoringInfoProvider.GetTotalMonitoringInfo();
         }
 
         public void SaveMonitoringServers(MonitoringStructureInfo monitoringStructureInfo)
@@ -74,9 +70,7 @@ namespace MiroNex.Controllers
 
         public EmailSettings GetEmailSettings()
         {
-            var currentEmailInfo = _settingsProvider.GetEmailSettings();
-
-            return currentEmailInfo;
+            return _settingsProvider.GetEmailSettings();
         }
 
         public void SetEmailSettings(EmailSettings emailSettings)

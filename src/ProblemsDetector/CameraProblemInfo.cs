@@ -51,8 +51,7 @@ namespace MiroNex.ProblemsDetector
                 var problemInfoWasUpdated = serverProblemInfo.LastUpdatedStatusLocalTime != DateTime.MaxValue;
                 var serverIsWorking = problemInfoWasUpdated && timeDiffMs > Delay && !serverProblemInfo.IsErrorStatus;
 
-                // Non-short-circuit &, so both operands are always evaluated.
-                if (!IsErrorStatus & serverIsWorking)
+                if (!IsErrorStatus && serverIsWorking)
                     await GenerateCameraErrorAsync(serverId, currentCamera.Status);
             }
             else

@@ -100,9 +100,7 @@ namespace MiroNex.ProblemsDetector
                 .ToList();
 
             var serverProblemInfo = new ServerProblemInfo(cameras, serverId, _monitoringStructureProvider, _problemsProvider, _totalMonitoringInfoProvider);
-            var computerProblemInfo = new ComputerProblemInfo(serverProblemInfo, serverId, _monitoringStructureProvider, _problemsProvider, _totalMonitoringInfoProvider);
-
-            return computerProblemInfo;
+            return new ComputerProblemInfo(serverProblemInfo, serverId, _monitoringStructureProvider, _problemsProvider, _totalMonitoringInfoProvider);
         }
     }
 }

@@ -58,7 +58,7 @@ namespace MiroNex.ProblemsDetector
             {
                 // Measured from the computer's last update, not the server's own; with the
                 // MaxValue marker the difference is meaningless, hence wasUpdated.
-                var timeDiffMs = DateTimeExtensions.GetMillisecondsTo(computerProblemInfo.LastUpdatedStatusLocalTime, DateTime.Now);
+                var timeDiffMs = computerProblemInfo.LastUpdatedStatusLocalTime.GetMillisecondsTo(DateTime.Now);
                 bool wasUpdated = computerProblemInfo.LastUpdatedStatusLocalTime != DateTime.MaxValue;
                 // No error is raised while the server or the computer already has one, so each
                 // outage is recorded once rather than every second.

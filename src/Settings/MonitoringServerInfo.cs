@@ -47,8 +47,7 @@ namespace MiroNex.Settings
 
         public override int GetHashCode()
         {
-            int hashCode = ServerId.GetHashCode();
-            return hashCode;
+            return ServerId.GetHashCode();
         }
     }
 }
